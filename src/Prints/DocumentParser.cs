@@ -11,12 +11,10 @@ using DalraRo.PrintTemplates.Models;
 using HtmlAgilityPack;
 using SelroTro.Ogolne.Config;
 using SelroTro.Ogolne.Dto.Prints;
-using SelroTro.Ogolne.Extension;
 using SelroTro.Ogolne.Prints.Podsumowanie;
 using PdfSharp.Drawing;
 using TheArtOfDev.HtmlRenderer.Core;
 using TheArtOfDev.HtmlRenderer.Core.Entities;
-using TheArtOfDev.HtmlRenderer.Core.Utils;
 using TheArtOfDev.HtmlRenderer.PdfSharp;
 
 

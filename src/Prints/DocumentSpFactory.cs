@@ -6,7 +6,6 @@ using SelroTro.Ogolne.Dto.Prints;
 using SelroTro.Ogolne.Prints;
 using SelroTro.Ogolne.Prints.Podsumowanie;
 using SelroTro.Ogolne.Prints.WartoscPozycja;
-using SelroTro.Ogolne.Style.Tools;
 using QRCoder;
 using System;
 using System.Collections.Generic;
