@@ -176,7 +176,8 @@ namespace SelroTro.MotoDB.Prints
     {
         public PrintTemplateDTO GetByType(char rodzaj)
         {
-            var folder = Path.Combine(Path.GetDirectoryName(typeof(SVPrintTemplates).Assembly.Location), "Szablony");
+            var modul = new Uri(typeof(SVPrintTemplates).Assembly.CodeBase).LocalPath;
+            var folder = Path.Combine(Path.GetDirectoryName(modul), "Szablony");
             var html = Path.Combine(folder, rodzaj + ".html");
             var json = Path.Combine(folder, rodzaj + ".json");
             if (!File.Exists(html) || !File.Exists(json))
