@@ -108,7 +108,7 @@ namespace Wydruki.Tests
 
             var html = new DocumentAbstractFactory(7, "6", "", wariant).GetHtml();
 
-            Assert.Equal(ukryte.OrderBy(id => id), Magazyn.Ukryte(html).Where(id => id != "f-NumerKsefPodQR"));
+            Assert.Equal(ukryte.OrderBy(id => id), Magazyn.Ukryte(html));
         }
 
         [Fact]

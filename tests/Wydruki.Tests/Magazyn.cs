@@ -69,12 +69,13 @@ namespace Wydruki.Tests
         }
 
         /// <summary>
-        /// The ids that the print's style hides.
+        /// The ids that the print's style hides, less the KSeF number that the parser adds to every
+        /// template and that these documents leave empty.
         /// </summary>
         public static List<string> Ukryte(string html)
         {
             return Regex.Matches(html, @"#(\S+) \{display: none;\}").Cast<System.Text.RegularExpressions.Match>()
-                .Select(m => m.Groups[1].Value).OrderBy(id => id).ToList();
+                .Select(m => m.Groups[1].Value).Where(id => id != "f-NumerKsefPodQR").OrderBy(id => id).ToList();
         }
     }
 }
