@@ -188,11 +188,11 @@ namespace Prints
 			var m = new MemoryStream();
 			pdf.Save(m, false);
 			var byt = m.ToArray();
-			File.WriteAllBytes("C:\\document_bytes.txt", byt);
+			File.WriteAllBytes(Path.Combine(path, fileName), byt);
 		}
 		public void SaveHTML(string path, string fileName)
 		{
-			File.WriteAllText("C:\\document_html.html", _htmlTemplate.DocumentNode.OuterHtml);
+			File.WriteAllText(Path.Combine(path, fileName), _htmlTemplate.DocumentNode.OuterHtml);
 		}
 
 		public void SavePdf(string path, string fileName)
@@ -230,7 +230,7 @@ namespace Prints
 			}
 
 
-			pdf.Save("C:\\document.pdf");
+			pdf.Save(Path.Combine(path, fileName));
 		}
 
 		public void PrepareDocument()

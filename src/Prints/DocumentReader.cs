@@ -27,7 +27,7 @@ namespace Prints
                 {
                     ContractorId = document.ContractorID,
                     CreatedDate = document.CreatedDate,
-                    DocumentId = document.Id,
+                    DocumentId = document.DocumentID,
                     DocumentName = document.DocumentName,
                     Id = document.Id,
                     DocumentType = document.DocumentType,
@@ -50,7 +50,7 @@ namespace Prints
                     {
                         ContractorId = w.ContractorID,
                         CreatedDate = w.CreatedDate,
-                        DocumentId = w.Id,
+                        DocumentId = w.DocumentID,
                         DocumentName = w.DocumentName,
                         Id = w.Id,
                         DocumentType = w.DocumentType

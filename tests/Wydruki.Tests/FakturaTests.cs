@@ -26,29 +26,12 @@ namespace Wydruki.Tests
 
         public void Dispose() => _magazyn.Dispose();
 
-        private void ZapiszDokument(char rodzaj, string sposob = "N", decimal skonto = 0, string url = null)
-        {
-            _magazyn.Zapisz("dokumenty/" + rodzaj + "/7.json", new
-            {
-                DokspID = 7, KontrID = 5, Numer = "FV 7/2026", DataWystawienia = new DateTime(2026, 12, 1), SposobPrzelicz = sposob,
-                SKonto = skonto, FaUrlKsef = url, NumerKsefPodQR = url == null ? null : "KSEF-123", NazwaWaluty = "PLN",
-                NazwaKontrahenta = "Warsztat Kowalski", AdresKontrahenta = "Kraków, Krótka 2", NipKontrahenta = "555-666-77-88",
-                Uwagi = new[] { new { Tekst = "Płatne przelewem" } },
-                DokumentyWZ = new[] { "WZ 1/2026", "WZ 2/2026" },
-                Pozycje = new object[]
-                {
-                    new { Nazwa = "Olej silnikowy", Ilosc = 2m, Cena = 10m, StawkaVat = 23m, Dostawa = "D1", CenaBrutto = 12.30m, CenaDetal = 15m, CenaDetalBrutto = 18.45m },
-                    new { Nazwa = "Filtr", Ilosc = 3m, Cena = 3.33m, StawkaVat = 8m, Dostawa = "D2", CenaDetal = 5m, CenaDetalBrutto = 5.40m }
-                }
-            });
-        }
-
         private static string Pdf(byte[] pdf) => Encoding.ASCII.GetString(pdf, 0, 4);
 
         [Fact]
         public void SalesInvoice_IsFilledFromTheStore()
         {
-            ZapiszDokument('F', url: "https://ksef.example/faktura/7");
+            _magazyn.ZapiszFakture('F', url: "https://ksef.example/faktura/7");
 
             var wydruk = new DocumentAbstractFactory(7, "F");
             var html = wydruk.GetHtml();
@@ -70,7 +53,7 @@ namespace Wydruki.Tests
         [Fact]
         public void SalesInvoice_WithServicesHandedIn()
         {
-            ZapiszDokument('F');
+            _magazyn.ZapiszFakture('F');
 
             var wydruk = new DocumentAbstractFactory(7, "F", new SVPrintDocumentSp(), new SVPrints(), new SVPrintTemplates(), new SVPrintSettings());
 
@@ -82,7 +65,7 @@ namespace Wydruki.Tests
         [Fact]
         public void Proforma_IsFilledWithTotalInWords()
         {
-            ZapiszDokument('6');
+            _magazyn.ZapiszFakture('6');
 
             var wydruk = new DocumentAbstractFactory(7, "6", "", "R");
             var html = wydruk.GetHtml();
@@ -101,7 +84,7 @@ namespace Wydruki.Tests
         [InlineData("D")]
         public void ProformaVariant_HidesExactlyItsColumns(string wariant)
         {
-            ZapiszDokument('6');
+            _magazyn.ZapiszFakture('6');
             var ukryte = wariant == "R" ? new[] { "th_CenaDetal", "th_CenaDetalBrutto" }
                 : wariant == "B" ? BezCenDetalu.Concat(new[] { "th_CenaDetal", "th_CenaDetalBrutto" }).ToArray()
                 : BezCenDetalu;
@@ -114,7 +97,7 @@ namespace Wydruki.Tests
         [Fact]
         public void ProformaVariantW_CancelsAndLogs()
         {
-            ZapiszDokument('6');
+            _magazyn.ZapiszFakture('6');
 
             Assert.True(new DocumentAbstractFactory(7, "6", "", "W").Error);
             Assert.Contains("Anulowanie wydruku", _magazyn.Log);
@@ -125,7 +108,7 @@ namespace Wydruki.Tests
         [InlineData("G", 0, "2|Filtr|3.00|3.33|10.00|8%|0.80|10.80")]
         public void LineValues_FollowTheMethodAndCashDiscount(string sposob, int skonto, string wiersz)
         {
-            ZapiszDokument('F', sposob, skonto);
+            _magazyn.ZapiszFakture('F', sposob, skonto);
 
             Assert.Equal(wiersz, Magazyn.Wiersze(new DocumentAbstractFactory(7, "F").GetHtml(), "tablePos")[1]);
         }
@@ -135,7 +118,7 @@ namespace Wydruki.Tests
         [InlineData(true, "Razem|29.99||5.40|35.39;|20.00|23%|4.60|24.60;|9.99|8%|0.80|10.79")]
         public void Summary_IsSplitPerDeliveryUnlessSettingsSayNot(bool bezPodzialu, string wiersze)
         {
-            ZapiszDokument('F');
+            _magazyn.ZapiszFakture('F');
             _magazyn.Zapisz("ustawienia.json", new { WydrukFaBezPodzialuNaDostawy = bezPodzialu });
 
             Assert.Equal(wiersze, string.Join(";", Magazyn.Wiersze(new DocumentAbstractFactory(7, "F").GetHtml(), "tableSummary")));
@@ -149,7 +132,7 @@ namespace Wydruki.Tests
         [Fact]
         public void MissingTemplate_SetsErrorAndLogs()
         {
-            ZapiszDokument('F');
+            _magazyn.ZapiszFakture('F');
 
             Assert.True(new DocumentAbstractFactory(7, "F", new SVPrintDocumentSp(), new SVPrints(), new BrakSzablonow(), new SVPrintSettings()).Error);
             Assert.Contains("Brak szablonu wydruku dla PDF", _magazyn.Log);

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -38,12 +39,42 @@ namespace Wydruki.Tests
             File.WriteAllText(sciezka, JsonConvert.SerializeObject(dane));
         }
 
+        /// <summary>
+        /// Document 7 of a sales kind (F or 6) for contractor 5, with two lines in two deliveries.
+        /// </summary>
+        public void ZapiszFakture(char rodzaj, string sposob = "N", decimal skonto = 0, string url = null)
+        {
+            Zapisz("dokumenty/" + rodzaj + "/7.json", new
+            {
+                DokspID = 7, KontrID = 5, Numer = "FV 7/2026", DataWystawienia = new DateTime(2026, 12, 1), SposobPrzelicz = sposob,
+                SKonto = skonto, FaUrlKsef = url, NumerKsefPodQR = url == null ? null : "KSEF-123", NazwaWaluty = "PLN",
+                NazwaKontrahenta = "Warsztat Kowalski", AdresKontrahenta = "Kraków, Krótka 2", NipKontrahenta = "555-666-77-88",
+                Uwagi = new[] { new { Tekst = "Płatne przelewem" } },
+                DokumentyWZ = new[] { "WZ 1/2026", "WZ 2/2026" },
+                Pozycje = new object[]
+                {
+                    new { Nazwa = "Olej silnikowy", Ilosc = 2m, Cena = 10m, StawkaVat = 23m, Dostawa = "D1", CenaBrutto = 12.30m, CenaDetal = 15m, CenaDetalBrutto = 18.45m },
+                    new { Nazwa = "Filtr", Ilosc = 3m, Cena = 3.33m, StawkaVat = 8m, Dostawa = "D2", CenaDetal = 5m, CenaDetalBrutto = 5.40m }
+                }
+            });
+        }
+
         public string Log => File.ReadAllText(Path.Combine(Folder, "bledy.log"));
 
         public void Dispose()
         {
             Environment.SetEnvironmentVariable("MOTODB_DANE", null);
             Directory.Delete(Folder, true);
+        }
+
+        public static byte[] Gunzip(byte[] dane)
+        {
+            using (var gzip = new GZipStream(new MemoryStream(dane), CompressionMode.Decompress))
+            using (var wynik = new MemoryStream())
+            {
+                gzip.CopyTo(wynik);
+                return wynik.ToArray();
+            }
         }
 
         public static HtmlDocument Html(string html)
