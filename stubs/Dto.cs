@@ -52,9 +52,10 @@ namespace SelroTro.Ogolne.Dto.Prints
     }
 
     /// <summary>
-    /// Header of a sales document with its buyer and lines.
+    /// Header of a sales document with its buyer and lines; the sales invoice and the proforma
+    /// share it.
     /// </summary>
-    public class DokumentSPDTO
+    public class DokumentNaglowekDTO<TPozycja>
     {
         public int DokspID { get; set; }
         public int KontrID { get; set; }
@@ -64,11 +65,18 @@ namespace SelroTro.Ogolne.Dto.Prints
         public decimal SKonto { get; set; }
         public string FaUrlKsef { get; set; }
         public string NumerKsefPodQR { get; set; }
-        public decimal Zadluzenie { get; set; }
         public string NazwaKontrahenta { get; set; }
         public string AdresKontrahenta { get; set; }
         public string NipKontrahenta { get; set; }
-        public List<DokumentSPPozycjeDTO> Pozycje { get; set; }
+        public List<TPozycja> Pozycje { get; set; }
+    }
+
+    /// <summary>
+    /// A sales document with the contractor's debt.
+    /// </summary>
+    public class DokumentSPDTO : DokumentNaglowekDTO<DokumentSPPozycjeDTO>
+    {
+        public decimal Zadluzenie { get; set; }
     }
 
     /// <summary>
@@ -123,21 +131,9 @@ namespace SelroTro.Ogolne.Dto.Prints.Documents
     /// <summary>
     /// A proforma: the sales header fields plus the currency, with proforma lines.
     /// </summary>
-    public class DocumentProformaDTO
+    public class DocumentProformaDTO : SelroTro.Ogolne.Dto.Prints.DokumentNaglowekDTO<DocumentProformaPositionDTO>
     {
-        public int DokspID { get; set; }
-        public int KontrID { get; set; }
-        public string Numer { get; set; }
-        public DateTime DataWystawienia { get; set; }
-        public string SposobPrzelicz { get; set; }
-        public decimal SKonto { get; set; }
-        public string FaUrlKsef { get; set; }
-        public string NumerKsefPodQR { get; set; }
-        public string NazwaKontrahenta { get; set; }
-        public string AdresKontrahenta { get; set; }
-        public string NipKontrahenta { get; set; }
         public string NazwaWaluty { get; set; }
-        public List<DocumentProformaPositionDTO> Pozycje { get; set; }
 
         public decimal GetTotalValue()
         {
