@@ -2,7 +2,6 @@ using PdfSharp.Pdf.IO;
 using Prints;
 using System.IO;
 using System.Linq;
-using System.Text;
 using Xunit;
 
 namespace Wydruki.Tests
@@ -19,7 +18,7 @@ namespace Wydruki.Tests
 
             var pdf = Magazyn.Gunzip(DocumentConverter.HtmlToPdfAsByteArray(html));
 
-            Assert.Equal("%PDF", Encoding.ASCII.GetString(pdf, 0, 4));
+            Assert.Equal("%PDF", Magazyn.Naglowek(pdf));
             Assert.Equal(strony, PdfReader.Open(new MemoryStream(pdf), PdfDocumentOpenMode.Import).PageCount);
         }
     }

@@ -4,7 +4,6 @@ using SelroTro.MotoDB.Prints.Interfaces;
 using SelroTro.Ogolne.Dto.Prints;
 using System;
 using System.Linq;
-using System.Text;
 using Xunit;
 
 namespace Wydruki.Tests
@@ -26,8 +25,6 @@ namespace Wydruki.Tests
 
         public void Dispose() => _magazyn.Dispose();
 
-        private static string Pdf(byte[] pdf) => Encoding.ASCII.GetString(pdf, 0, 4);
-
         [Fact]
         public void SalesInvoice_IsFilledFromTheStore()
         {
@@ -47,7 +44,7 @@ namespace Wydruki.Tests
             Assert.Equal("150.00", Magazyn.Tekst(html, "f-Zadluzenie"));
             Assert.StartsWith("data:image/png;base64,", Magazyn.Html(html).GetElementbyId("img_QRKsef").GetAttributeValue("src", ""));
             Assert.Equal("KSEF-123", Magazyn.Tekst(html, "f-NumerKsefPodQR"));
-            Assert.Equal("%PDF", Pdf(wydruk.GetPdf()));
+            Assert.Equal("%PDF", Magazyn.Naglowek(wydruk.GetPdf()));
         }
 
         [Fact]
@@ -59,7 +56,7 @@ namespace Wydruki.Tests
 
             Assert.False(wydruk.Error);
             Assert.Equal("FV 7/2026", Magazyn.Tekst(wydruk.GetHtml(), "f-Numer"));
-            Assert.Equal("%PDF", Pdf(wydruk.GetPdf()));
+            Assert.Equal("%PDF", Magazyn.Naglowek(wydruk.GetPdf()));
         }
 
         [Fact]
@@ -75,7 +72,7 @@ namespace Wydruki.Tests
             Assert.Equal("35.39", Magazyn.Tekst(html, "f-GetTotalValue_meth"));
             Assert.Equal("trzydzieści pięć PLN 39/100", Magazyn.Tekst(html, "f-GetTotalValueInWords_meth"));
             Assert.Equal("PLN", Magazyn.Tekst(html, "f-NazwaWaluty"));
-            Assert.Equal("%PDF", Pdf(wydruk.GetPdf()));
+            Assert.Equal("%PDF", Magazyn.Naglowek(wydruk.GetPdf()));
         }
 
         [Theory]

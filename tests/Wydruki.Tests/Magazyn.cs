@@ -77,6 +77,11 @@ namespace Wydruki.Tests
             }
         }
 
+        /// <summary>
+        /// The first four bytes as text: "%PDF" for a PDF.
+        /// </summary>
+        public static string Naglowek(byte[] dane) => System.Text.Encoding.ASCII.GetString(dane, 0, 4);
+
         public static HtmlDocument Html(string html)
         {
             var dokument = new HtmlDocument();

@@ -1,6 +1,5 @@
 using Prints;
 using System;
-using System.Text;
 using Xunit;
 
 namespace Wydruki.Tests
@@ -43,8 +42,6 @@ namespace Wydruki.Tests
             });
         }
 
-        private static string Pdf(byte[] pdf) => Encoding.ASCII.GetString(pdf, 0, 4);
-
         [Fact]
         public void DeliveryNote_IsFilledFromTheStore()
         {
@@ -61,7 +58,7 @@ namespace Wydruki.Tests
             Assert.Equal("35.39", Magazyn.Tekst(html, "w-TotalAmount"));
             Assert.Equal("trzydzieści pięć PLN 39/100", Magazyn.Tekst(html, "w-TotalAmountInWords"));
             Assert.StartsWith("data:image/png;base64,", Magazyn.Html(html).GetElementbyId("img_logo_barcode").GetAttributeValue("src", ""));
-            Assert.Equal("%PDF", Pdf(wydruk.GetPdf()));
+            Assert.Equal("%PDF", Magazyn.Naglowek(wydruk.GetPdf()));
         }
 
         [Fact]
@@ -116,7 +113,7 @@ namespace Wydruki.Tests
             Assert.Equal("rabat za okres: 01.10.2026 r. - 30.11.2026 r.", Magazyn.Tekst(html, "b-CorrectionBase"));
             Assert.Equal("Kompensata", Magazyn.Tekst(html, "b-Payment"));
             Assert.Equal(new[] { "1|FV 1/2026|2026-10-05|600.00", "2|FV 2/2026|2026-11-09|410.50" }, Magazyn.Wiersze(html, "tableInvoices"));
-            Assert.Equal("%PDF", Pdf(wydruk.GetPdf()));
+            Assert.Equal("%PDF", Magazyn.Naglowek(wydruk.GetPdf()));
         }
 
         [Fact]

@@ -56,8 +56,8 @@ namespace Wydruki.Tests
             wydruk.SaveByte(_magazyn.Folder, "f.bin");
 
             Assert.Equal(wydruk.GetHtml(), File.ReadAllText(Path.Combine(_magazyn.Folder, "f.html")));
-            Assert.Equal("%PDF", Encoding.ASCII.GetString(File.ReadAllBytes(Path.Combine(_magazyn.Folder, "f.pdf")), 0, 4));
-            Assert.Equal("%PDF", Encoding.ASCII.GetString(File.ReadAllBytes(Path.Combine(_magazyn.Folder, "f.bin")), 0, 4));
+            Assert.Equal("%PDF", Magazyn.Naglowek(File.ReadAllBytes(Path.Combine(_magazyn.Folder, "f.pdf"))));
+            Assert.Equal("%PDF", Magazyn.Naglowek(File.ReadAllBytes(Path.Combine(_magazyn.Folder, "f.bin"))));
         }
 
         [Fact]
