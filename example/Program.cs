@@ -16,13 +16,12 @@ namespace Example
     {
         private static int Main(string[] args)
         {
-            if (args.Length < 2)
+            if (args.Length < 2 || !new[] { "F", "6", "W", "}" }.Contains(args[0]) || !int.TryParse(args[1], out int id))
             {
-                Console.Error.WriteLine("Użycie: Example.exe <rodzaj> <idDokumentu> [wariant]");
+                Console.Error.WriteLine("Użycie: Example.exe <rodzaj: F, 6, W lub }> <idDokumentu> [wariant]");
                 return 2;
             }
             string rodzaj = args[0];
-            int id = int.Parse(args[1]);
             // A variant given on the command line is shown as asked, as in the ERP's real-time print.
             var wydruk = new DocumentAbstractFactory(id, rodzaj, "", args.Length > 2 ? args[2] : "R", args.Length > 2);
             if (wydruk.Error)
