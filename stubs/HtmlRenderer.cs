@@ -2,7 +2,8 @@
 // serves here. It renders nothing but text: one line per block, table row or <br>, a row's cells side
 // by side, wrapped to the page width within the margins, new pages as needed. <style> and <script>
 // text and elements hidden by display: none (inline, or a #id / .class rule of the document's
-// <style>) are left out; images are not drawn. Fonts come from DejaVu (fonts-dejavu-core).
+// <style>, a dot in the name escaped) are left out; images are not drawn. Fonts come from DejaVu
+// (fonts-dejavu-core).
 using HtmlAgilityPack;
 using PdfSharp;
 using PdfSharp.Drawing;
@@ -58,7 +59,7 @@ namespace TheArtOfDev.HtmlRenderer.PdfSharp
         };
         private static readonly HashSet<string> Pominiete = new HashSet<string> { "head", "style", "script", "title" };
         private static readonly Regex DisplayNone = new Regex(@"display\s*:\s*none", RegexOptions.IgnoreCase);
-        private static readonly Regex RegulaCss = new Regex(@"([#.][^\s{},]+)\s*\{([^}]*)\}");
+        private static readonly Regex RegulaCss = new Regex(@"(?<![^\s{};])([#.](?:\\\.|[^\s{},.\\])+)\s*\{([^}]*)\}");
 
         static PdfGenerator()
         {
@@ -84,7 +85,7 @@ namespace TheArtOfDev.HtmlRenderer.PdfSharp
                 {
                     if (DisplayNone.IsMatch(regula.Groups[2].Value))
                     {
-                        ukryte.Add(regula.Groups[1].Value);
+                        ukryte.Add(regula.Groups[1].Value.Replace("\\.", "."));
                     }
                 }
             }

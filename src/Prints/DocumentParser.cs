@@ -826,9 +826,10 @@ namespace Prints
 		{
 			// A hidden field gets two rules: one by id for the header cell or span, and one by
 			// class for the body cells. The body cells carry the header id as their class, so both
-			// rules are needed to hide a whole column.
-			string style_id = String.Format("\t\t{0}{1} {{display: none;}}", "#", id);
-			string style_class = String.Format("\t\t{0}{1} {{display: none;}}", ".", id);
+			// rules are needed to hide a whole column. A dot in the id is escaped, as in the config,
+			// so that the rule does not read it as a class.
+			string style_id = String.Format("\t\t{0}{1} {{display: none;}}", "#", id.Replace(".", "\\."));
+			string style_class = String.Format("\t\t{0}{1} {{display: none;}}", ".", id.Replace(".", "\\."));
 
 			// Only the id rule is checked, because both rules are always added as a pair. This
 			// keeps a column from adding its rules once per row.

@@ -134,5 +134,25 @@ namespace Wydruki.Tests
             Assert.True(new DocumentAbstractFactory(7, "F", new SVPrintDocumentSp(), new SVPrints(), new BrakSzablonow(), new SVPrintSettings()).Error);
             Assert.Contains("Brak szablonu wydruku dla PDF", _magazyn.Log);
         }
+
+        private class SzablonZKropka : ISVPrintTemplates
+        {
+            public PrintTemplateDTO GetByType(char rodzaj)
+            {
+                var szablon = new SVPrintTemplates().GetByType(rodzaj);
+                szablon.HtmlTemplateContent = szablon.HtmlTemplateContent.Replace("</body>", "<span id=\"f-Uwagi.Dodatkowe\">uwagi</span></body>");
+                return szablon;
+            }
+        }
+
+        [Fact]
+        public void HiddenFieldWithADotInItsId_IsHiddenByTheEscapedId()
+        {
+            _magazyn.ZapiszFakture('F');
+
+            var html = new DocumentAbstractFactory(7, "F", new SVPrintDocumentSp(), new SVPrints(), new SzablonZKropka(), new SVPrintSettings()).GetHtml();
+
+            Assert.Contains(@"f-Uwagi\.Dodatkowe", Magazyn.Ukryte(html));
+        }
     }
 }
