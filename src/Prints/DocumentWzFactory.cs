@@ -55,8 +55,10 @@ namespace Prints
             if (string.IsNullOrEmpty(barCode))
                 return null;
             ImageConverter converter = new ImageConverter();
-            Bitmap image = CLGeneratorKodowEan128.UtworyObrazKodu(barCode);
-            return (byte[])converter.ConvertTo(image, typeof(byte[]));
+            using (Bitmap image = CLGeneratorKodowEan128.UtworyObrazKodu(barCode))
+            {
+                return (byte[])converter.ConvertTo(image, typeof(byte[]));
+            }
         }
 
         public void SetData()
