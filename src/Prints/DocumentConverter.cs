@@ -37,9 +37,9 @@ namespace Prints
                 // The footer box is one font height tall and sits two font heights above the
                 // bottom edge of the page.
                 var rect = new PdfSharp.Drawing.XRect(0, (page.Height - font.Height * 2), page.Width, font.Height);
-                using (PdfSharp.Drawing.XGraphics x = PdfSharp.Drawing.XGraphics.FromPdfPage(page))
+                using (PdfSharp.Drawing.XGraphics gfx = PdfSharp.Drawing.XGraphics.FromPdfPage(page))
                 {
-                    x.DrawString("Strona " + n + " z " + document.PageCount, font, brush, rect, PdfSharp.Drawing.XStringFormats.Center);
+                    gfx.DrawString("Strona " + n + " z " + document.PageCount, font, brush, rect, PdfSharp.Drawing.XStringFormats.Center);
                 }
 
                 n++;

@@ -26,7 +26,7 @@ namespace Prints
 		private List<TemplateConfig> _templateConfig;
 		private List<KeyValuePair<string, string>> _htmlTemplateIds; // Key = alias name, Value = property name
 		private List<KeyValuePair<string, string>> _tableHeaderCells; // Key = column name, Value = value to show
-		private IEnumerable<string> _ExcludedFields;
+		private IEnumerable<string> _excludedFields;
 		private Dictionary<string, object> _documentData;
 		
 		private IEnumerable<object> _tableData;
@@ -60,7 +60,7 @@ namespace Prints
 
 		public void SetExcludedFields(IEnumerable<string> excludedFields)
 		{
-			_ExcludedFields = excludedFields;
+			_excludedFields = excludedFields;
 		}
 
 		public void SetHtmlTemplate(string htmlTemplate)
@@ -81,15 +81,15 @@ namespace Prints
 		{
 			// The QR row is appended to the last table in the template. A template with no table
 			// makes SelectNodes return null, and Last throws.
-			var tables = _htmlTemplate.DocumentNode.SelectNodes("//table").Last();
+			var lastTable = _htmlTemplate.DocumentNode.SelectNodes("//table").Last();
 			var QRtr = _htmlTemplate.CreateElement("tr");
 			QRtr.InnerHtml = "\r\n                    <td style=\"vertical-align: top; border: none; padding-right: 35px; padding-top:  10px;\" align=\"left\" ><img class=\"img_QRKsef\" id=\"img_QRKsef\" custom_name=\"QRKsef\" custom_section=\"QRKsef\"></td>";
 
-			tables.AppendChild(QRtr);
+			lastTable.AppendChild(QRtr);
 
 			QRtr = _htmlTemplate.CreateElement("tr");
 			QRtr.InnerHtml = "\r\n\t\t\t\t<tr>\r\n                    <td style=\"border: none;\" colspan=\"2\"><span id=\"f-NumerKsefPodQR\" custom_name=\"Numer KSeF\" custom_section=\"NumerKsef\"></span></td>\r\n                </tr>\r\n                    ";
-			tables.AppendChild(QRtr);
+			lastTable.AppendChild(QRtr);
 		}
 
 		public void SetHtmlTemplateConfig(string config)
@@ -805,7 +805,7 @@ namespace Prints
 
 		private bool ShowOnDocument(string id)
 		{
-			if (_ExcludedFields != null && _ExcludedFields.Contains(id)) return false;
+			if (_excludedFields != null && _excludedFields.Contains(id)) return false;
 
 			// Config ids hold dots escaped with a backslash, so a template id such as "A.B"
 			// matches the config entry "A\.B". SingleOrDefault throws if two config entries share

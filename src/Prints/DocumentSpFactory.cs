@@ -74,7 +74,7 @@ namespace Prints {
             this._documentData.Zadluzenie = this._svPrintDocument.ZwrocZadluzenie(this._documentData.KontrID);
             
 
-            DocumentTableDataRequest request2 = new DocumentTableDataRequest() {
+            DocumentTableDataRequest pozRequest = new DocumentTableDataRequest() {
                 dokspId = this._documentData.DokspID,
                 rodzaj = this._rodzaj,
                 czyParagonowa = this._documentData.SposobPrzelicz == "G" ? true : false,
@@ -85,7 +85,7 @@ namespace Prints {
             };
             // Replaces the positions with those from the table query, which already apply discount
             // and issue date.
-            this._documentData.Pozycje = this._svPrintDocument.GetDocumentTableData<DokumentSPPozycjeDTO>(request2);
+            this._documentData.Pozycje = this._svPrintDocument.GetDocumentTableData<DokumentSPPozycjeDTO>(pozRequest);
             
             this._settingsDTO = this._svPrintSettings.GetSettings();
             // The e-invoice QR image is only added when a link exists; otherwise logoQRKsef keeps

@@ -64,7 +64,7 @@ namespace Prints
         public void SetData()
         {
             _documentData = _svPrintDocument.GetDocumentData(_dokWzId);
-            var document = (FiliaDto)_svPrintDocument.GetIssuer();
+            var issuer = (FiliaDto)_svPrintDocument.GetIssuer();
             _settingsDTO = _svPrintSettings.GetSettings();
             // The barcode image is stored on the settings object, so it reaches the template
             // through SetPrintImages.
@@ -79,7 +79,7 @@ namespace Prints
             // The prefixes "w", "s" and "r" must match the template placeholders. The receiver is
             // bound separately under "r".
             _documentParser.SetDocumentDataObject("w", _documentData);
-            _documentParser.SetDocumentDataObject("s", document);
+            _documentParser.SetDocumentDataObject("s", issuer);
             _documentParser.SetDocumentDataObject("r", _documentData.Receiver);
             _documentParser.SetTableData(_documentData.Positions);
 

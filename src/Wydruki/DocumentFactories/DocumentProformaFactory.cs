@@ -97,7 +97,7 @@ namespace Wydruki.DocumentFactories
         public void SetData()
         {
             // The issuer is read before the document data and is bound to the "c" prefix below.
-            var document = (FiliaDto)_svPrintDocument.GetIssuer();
+            var issuer = (FiliaDto)_svPrintDocument.GetIssuer();
 
             var request = new DocumentDataRequest
             {
@@ -138,7 +138,7 @@ namespace Wydruki.DocumentFactories
 
             #endregion Tabela podsumowania
             // The prefixes "c" and "f" must match the placeholders in the template.
-            _documentParser.SetDocumentDataObject("c", document);
+            _documentParser.SetDocumentDataObject("c", issuer);
             _documentParser.SetDocumentDataObject("f", _documentData);
             _documentParser.SetTableData(_documentData.Pozycje);
             _documentParser.SetTableSummary(podsumowanie);
