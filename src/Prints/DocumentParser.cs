@@ -187,8 +187,7 @@ namespace Prints
 
 			var m = new MemoryStream();
 			pdf.Save(m, false);
-			var byt = m.ToArray();
-			File.WriteAllBytes(Path.Combine(path, fileName), byt);
+			File.WriteAllBytes(Path.Combine(path, fileName), m.ToArray());
 		}
 		public void SaveHTML(string path, string fileName)
 		{

@@ -120,8 +120,7 @@ namespace Prints {
                 var qrCodeData = qrGenerator.CreateQrCode(url, QRCodeGenerator.ECCLevel.Default);
                 var qrCode = new PngByteQRCode(qrCodeData);
                 // Four pixels per QR module; a 25-module code gives a 100 pixel wide PNG.
-                byte[] imgBytes = qrCode.GetGraphic(pixelsPerModule: 4);
-                return imgBytes;
+                return qrCode.GetGraphic(pixelsPerModule: 4);
             }
         }
         

@@ -106,7 +106,7 @@ namespace Wydruki.DocumentFactories
             };
 
             _documentData = (DocumentProformaDTO)_svPrintDocument.GetDocumentData(request);
-            _documentAnnotation = (IEnumerable<DocumentAnnotationDTO>)_svPrintDocument.GetDocumentAnnotation(request, false);
+            _documentAnnotation = _svPrintDocument.GetDocumentAnnotation(request, false);
 
             // Exclusions must be registered on the parser before it renders. The "W" variant
             // throws here, so no position data is loaded for a cancelled print.
