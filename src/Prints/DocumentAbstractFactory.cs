@@ -1,4 +1,3 @@
-using Prints;
 using Wydruki.DocumentFactories;
 
 namespace Prints
@@ -11,7 +10,7 @@ namespace Prints
     {
         IDocumentFactory _documentFactory;
         SelroTro.MotoDB.Prints.Interfaces.ISVPrints _svWydruki;
-        public bool Error { get; private set; } //informacja o wyjciu poza Try - Catch
+        public bool Error { get; private set; } //informacja o wyjściu poza Try - Catch
 
         /// <summary>
         /// documentType must hold at least one character; an empty string throws on

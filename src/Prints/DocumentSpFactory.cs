@@ -126,7 +126,7 @@ namespace Prints {
         
 
         /// <summary>
-        /// Ustawia szablon wydruku do wypenienia danymi dokumentu
+        /// Ustawia szablon wydruku do wypełnienia danymi dokumentu
         /// </summary>
         public void SetTemplate(string templateConfig = "") {
             // A template passed as text only replaces the config; the HTML body always comes from
